@@ -436,7 +436,7 @@ namespace AF1500PManager {
 						values[i] += response[2 * i + 4];
 					}
 					LastMsg = "Read Registers successful";
-					Log.Info(modbusStatus);
+					Log.Info(LastMsg);
 					return true;
 				} else {
 					LastErrorMsg = "CRC error";
@@ -490,7 +490,7 @@ namespace AF1500PManager {
 						values[i] = (short)(response[i * 2 + 3] << 8 | response[i * 2 + 4]);
 					}
 					LastMsg = "Read Registers successful";
-					Log.Info(modbusStatus);
+					Log.Info(LastMsg);
 					return true;
 				} else {
 					LastErrorMsg = "CRC error";
@@ -979,13 +979,13 @@ namespace AF1500PManager {
 					exceptioMsg = "Illegal Function.";
 					break;
 				case 2:
-					exceptioMsg = "Illegal Data Address at: 0x" + ModbusUtility.ByteArrayToString(startbuf);
+					exceptioMsg = "Illegal Data Address at: 0x" + ByteArrayToString(startbuf);
 					break;
 				case 3:
 					exceptioMsg = "Illegal Data Value.";
 					break;
 				case 4:
-					exceptioMsg = "Slave Device Failure. " + "Address at: " + ModbusUtility.ByteArrayToString(startbuf);
+					exceptioMsg = "Slave Device Failure. " + "Address at: " + ByteArrayToString(startbuf);
 					break;
 				case 5:
 					exceptioMsg = "Acknowledge.";
@@ -1010,8 +1010,8 @@ namespace AF1500PManager {
 			}
 			byte[] responseData = new byte[_response.Length];
 			Array.Copy(_response, 0, responseData, 0, _response.Length);
-			string receivedData = ModbusUtility.ByteArrayToString(responseData);
-			Log.Error("Exception, " + exceptioMsg + "  Received data: " + receivedData + " CMD: " + ModbusUtility.ByteArrayToString(message));
+			string receivedData = ByteArrayToString(responseData);
+			Log.Error("Exception, " + exceptioMsg + "  Received data: " + receivedData + " CMD: " + ByteArrayToString(message));
 		}
 		#endregion
 
