@@ -312,6 +312,7 @@ namespace AF1500PManager {
 				}
 
 				BuildMessage(address, (byte)16, start, registers, ref message_fc16);
+				message = message_fc16;
 				try {
 					sp.Write(message_fc16, 0, message_fc16.Length);
 					GetResponse(ref response);
@@ -354,6 +355,7 @@ namespace AF1500PManager {
 				}
 
 				BuildMessage(address, (byte)16, start, registers, ref message_fc16);
+				message = message_fc16;
 				try {
 					sp.Write(message_fc16, 0, message_fc16.Length);
 					GetResponse(ref response);
@@ -686,12 +688,15 @@ namespace AF1500PManager {
 					return false;
 				} else {
 					MuTexPollLock.WaitOne();
-					if (this.SendFc16(address, startingAddress, 1, values)) {
-						functionResult = true;
-					} else {
-						functionResult = false;
+					try {
+						if (this.SendFc16(address, startingAddress, 1, values)) {
+							functionResult = true;
+						} else {
+							functionResult = false;
+						}
+					} finally {
+						MuTexPollLock.ReleaseMutex();
 					}
-					MuTexPollLock.ReleaseMutex();
 				}
 				return functionResult;
 			} catch (System.IO.IOException ex) {
@@ -735,12 +740,15 @@ namespace AF1500PManager {
 					return false;
 				} else {
 					MuTexPollLock.WaitOne();
-					if (SendFc16(address, startingAddress, 1, values)) {
-						functionResult = true;
-					} else {
-						functionResult = false;
+					try {
+						if (SendFc16(address, startingAddress, 1, values)) {
+							functionResult = true;
+						} else {
+							functionResult = false;
+						}
+					} finally {
+						MuTexPollLock.ReleaseMutex();
 					}
-					MuTexPollLock.ReleaseMutex();
 				}
 				return functionResult;
 			} catch (System.IO.IOException ex) {
@@ -892,11 +900,12 @@ namespace AF1500PManager {
 
 					}
 				}
-				MuTexPollLock.ReleaseMutex();
 				return functionResult;
 			} catch (Exception ex) {
 				LastErrorMsg = "CriticalError : " + ex.Message;
 				functionResult = false;
+			} finally {
+				MuTexPollLock.ReleaseMutex();
 			}
 			return functionResult;
 		}
@@ -945,12 +954,13 @@ namespace AF1500PManager {
 
 					}
 				}
-				MuTexPollLock.ReleaseMutex();
 
 				return functionResult;
 			} catch (Exception ex) {
 				LastErrorMsg = "CriticalError : " + ex.Message;
 				return false;
+			} finally {
+				MuTexPollLock.ReleaseMutex();
 			}
 		}
 		#endregion
@@ -958,8 +968,8 @@ namespace AF1500PManager {
 		#region ModbusExceptionCode For RS232
 		/// <summary>
 		/// Logs a device exception reply: address, function, code, CRC. The start address shown for
-		/// codes 2 and 4 comes from bytes 2 and 3 of the message field, which the read methods set
-		/// for each request. If no bytes arrived, response[2] is 0, no case matches, and only the
+		/// codes 2 and 4 comes from bytes 2 and 3 of the message field, which each read and write
+		/// sets for its request. If no bytes arrived, response[2] is 0, no case matches, and only the
 		/// raw bytes are logged.
 		/// </summary>
 		private void ModbusExceptionCode(byte[] _response) {

@@ -142,6 +142,41 @@ namespace AF1500PManager.Tests {
 		}
 
 		[Fact]
+		public void FailedRequestsReturnFalseAndFreeThePollLock() {
+			ushort[] values = new ushort[1];
+			short[] shorts = new short[1];
+			Assert.False(modbus.Instance.PollFunction(1, 2, ref values, 4));
+			Assert.False(modbus.Instance.PollFunction_short(1, 2, ref shorts));
+			Assert.True(PollLockIsFree());
+
+			Line line = new Line();
+			Settings.Port.PortName = line.Program;
+			modbus driver = new modbus();
+			Assert.True(driver.Open(), driver.LastErrorMsg);
+			Assert.False(driver.WriteFunction(0, "1"));
+			Assert.StartsWith("write event Failed:", driver.LastErrorMsg);
+			Assert.True(PollLockIsFree());
+
+			line.Dispose();
+			Assert.False(driver.WriteFunction(0, "1"));
+			Assert.False(driver.WriteFunction_short(0, "1"));
+			Assert.True(PollLockIsFree());
+			driver.Close();
+		}
+
+		static bool PollLockIsFree() {
+			bool free = false;
+			Thread other = new Thread(() => {
+				free = modbus.MuTexPollLock.WaitOne(0);
+				if (free)
+					modbus.MuTexPollLock.ReleaseMutex();
+			});
+			other.Start();
+			other.Join();
+			return free;
+		}
+
+		[Fact]
 		public void TheMainWindowShowsTheOpenPortAndClosesIt() {
 			MainForm mainForm = new MainForm();
 			mainForm.Show();
