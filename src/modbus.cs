@@ -87,7 +87,6 @@ namespace AF1500PManager {
 		/// </summary>
 		public bool Open() {
 			LastErrorMsg = "";
-			ushort[] data = new ushort[1];
 			// Closing first lets the settings below be applied, because SerialPort refuses a new
 			// PortName while open. On a port never opened, Close still logs success.
 			Close();
@@ -170,7 +169,7 @@ namespace AF1500PManager {
 		private void ResetConnection() {
 			try {
 				sp.Write("Any value");
-			} catch (System.IO.IOException ex) {
+			} catch (System.IO.IOException) {
 				//SerialPort Dispose
 				sp.Dispose();
 				sp.Close();
@@ -389,7 +388,6 @@ namespace AF1500PManager {
 		public bool SendFc3(byte address, ushort start, ushort registers, ref ushort[] values) {
 			LastErrorMsg = "";
 			LastMsg = "";
-			var arrayExtension = ArrayExtensions.Instance;
 			if (sp.IsOpen) {
 				sp.DiscardOutBuffer();
 				sp.DiscardInBuffer();
@@ -454,7 +452,6 @@ namespace AF1500PManager {
 
 		public bool SendFc3_short(byte address, ushort start, ushort registers, ref short[] values) {
 
-			var arrayExtension = ArrayExtensions.Instance;
 			if (sp.IsOpen) {
 				sp.DiscardOutBuffer();
 				sp.DiscardInBuffer();
@@ -511,7 +508,6 @@ namespace AF1500PManager {
 		/// here logs a device exception code.
 		/// </summary>
 		public bool SendFc4(byte address, ushort start, ushort registers, ref ushort[] values) {
-			var arrayExtension = ArrayExtensions.Instance;
 			LastErrorMsg = "";
 			LastMsg = "";
 			if (sp.IsOpen) {
@@ -569,7 +565,6 @@ namespace AF1500PManager {
 		public bool SendFc4_short(byte address, ushort start, ushort registers, ref short[] values) {
 			LastErrorMsg = "";
 			LastMsg = "";
-			var arrayExtension = ArrayExtensions.Instance;
 			if (sp.IsOpen) {
 				sp.DiscardOutBuffer();
 				sp.DiscardInBuffer();
@@ -795,11 +790,11 @@ namespace AF1500PManager {
 		}
 
 		/// <summary>
-		/// Sends any function code but sizes the reply as 5 + 2 * _registers. Only codes whose
+		/// Sends any function code but sizes the reply as 5 + 2 * registers. Only codes whose
 		/// reply has the read layout (address, function, byte count, data, CRC) decode as intended.
 		/// It does not take MuTexPollLock.
 		/// </summary>
-		public bool portWriteRead(byte _address, ushort _start, ushort _registers, int functioncode, ref ushort[] values) {
+		public bool portWriteRead(byte address, ushort start, ushort registers, int functioncode, ref ushort[] values) {
 			if (!sp.IsOpen) {
 				LastErrorMsg = "CriticalError Serial port not in open state";
 				Log.Error(LastErrorMsg);
@@ -809,9 +804,6 @@ namespace AF1500PManager {
 			LastErrorMsg = "";
 			LastMsg = "";
 
-			byte address = _address;
-			ushort start = _start;
-			ushort registers = _registers;
 			sp.DiscardOutBuffer();
 			sp.DiscardInBuffer();
 			message = new byte[8];
@@ -879,20 +871,18 @@ namespace AF1500PManager {
 				MuTexPollLock.WaitOne();
 				LastErrorMsg = "";
 				LastMsg = "";
-				ushort _startingAddress = startingAddress;
-				ushort _quantity = quantity;
 				// Cleared so CMyError shows only the frames of this exchange.
 				CMyError.BuildMsg = "";
 				CMyError.ResponseMsg = "";
 				if (functionCode == 4) {
-					if (SendFc4(System.Convert.ToByte(slaveID), _startingAddress, _quantity, ref values)) {
+					if (SendFc4(System.Convert.ToByte(slaveID), startingAddress, quantity, ref values)) {
 						functionResult = true;
 					} else {
 						functionResult = false;
 					}
 				} else {
 					{
-						if (SendFc3(System.Convert.ToByte(slaveID), _startingAddress, _quantity, ref values)) {
+						if (SendFc3(System.Convert.ToByte(slaveID), startingAddress, quantity, ref values)) {
 							functionResult = true;
 						} else {
 							functionResult = false;
@@ -928,9 +918,6 @@ namespace AF1500PManager {
 			// Same as PollFunction but decodes signed values. slaveID defaults to 4 here, not 1.
 			LastErrorMsg = "";
 			LastMsg = "";
-			ushort _startingAddress = startingAddress;
-			ushort _quantity = quantity;
-			var arrayExtension = ArrayExtensions.Instance;
 			CMyError.BuildMsg = "";
 			CMyError.ResponseMsg = "";
 
@@ -939,14 +926,14 @@ namespace AF1500PManager {
 			try {
 				MuTexPollLock.WaitOne();
 				if (functionCode == 4) {
-					if (SendFc4_short(System.Convert.ToByte(slaveID), _startingAddress, _quantity, ref values)) {
+					if (SendFc4_short(System.Convert.ToByte(slaveID), startingAddress, quantity, ref values)) {
 						functionResult = true;
 					} else {
 						functionResult = false;
 					}
 				} else {
 					{
-						if (SendFc3_short(System.Convert.ToByte(slaveID), _startingAddress, _quantity, ref values)) {
+						if (SendFc3_short(System.Convert.ToByte(slaveID), startingAddress, quantity, ref values)) {
 							functionResult = true;
 						} else {
 							functionResult = false;
@@ -1018,9 +1005,7 @@ namespace AF1500PManager {
 				default:
 					break;
 			}
-			byte[] responseData = new byte[_response.Length];
-			Array.Copy(_response, 0, responseData, 0, _response.Length);
-			string receivedData = ByteArrayToString(responseData);
+			string receivedData = ByteArrayToString(_response);
 			Log.Error("Exception, " + exceptioMsg + "  Received data: " + receivedData + " CMD: " + ByteArrayToString(message));
 		}
 		#endregion
