@@ -26,7 +26,7 @@ namespace AF1500PManager {
 		/// </summary>
 		private void onOK(object sender, EventArgs e) {
 
-			string password = txtPassword.Text.ToString();
+			string password = txtPassword.Text;
 			if (Regex.IsMatch(password, @"[^0-9]")) {
 				MessageBox.Show("illegal PassWord !!!");
 				txtPassword.Text = "";
@@ -47,7 +47,7 @@ namespace AF1500PManager {
 						this._parentForm.bAdvanceUser = true;
 						this.Close();
 					} else {
-						this.lbtext.Text = "Wrong PassWord,Try Again with Correct Password!!"; ;
+						this.lbtext.Text = "Wrong PassWord,Try Again with Correct Password!!";
 						this._parentForm.bAdvanceUser = false;
 					}
 				}

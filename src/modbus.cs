@@ -310,7 +310,7 @@ namespace AF1500PManager {
 					message_fc16[8 + 2 * i] = (byte)(values[i]);
 				}
 
-				BuildMessage(address, (byte)16, start, registers, ref message_fc16);
+				BuildMessage(address, 16, start, registers, ref message_fc16);
 				message = message_fc16;
 				try {
 					sp.Write(message_fc16, 0, message_fc16.Length);
@@ -353,7 +353,7 @@ namespace AF1500PManager {
 					message_fc16[8 + 2 * i] = (byte)(values[i]);
 				}
 
-				BuildMessage(address, (byte)16, start, registers, ref message_fc16);
+				BuildMessage(address, 16, start, registers, ref message_fc16);
 				message = message_fc16;
 				try {
 					sp.Write(message_fc16, 0, message_fc16.Length);
@@ -396,11 +396,11 @@ namespace AF1500PManager {
 				// 2n bytes; 3 registers give 11. values must hold at least registers entries.
 				byte[] response = new byte[5 + 2 * registers];
 				for (int i = 0; i < 5 + 2 * registers; i++) {
-					response[i] = (byte)(0);
+					response[i] = 0;
 				}
 
 
-				BuildMessage(address, (byte)3, start, registers, ref message);
+				BuildMessage(address, 3, start, registers, ref message);
 				try {
 					sp.Write(message, 0, message.Length);
 					GetResponse(ref response);
@@ -458,7 +458,7 @@ namespace AF1500PManager {
 				message = new byte[8];
 				byte[] response = new byte[5 + 2 * registers];
 
-				BuildMessage(address, (byte)3, start, registers, ref message);
+				BuildMessage(address, 3, start, registers, ref message);
 				try {
 					sp.Write(message, 0, message.Length);
 					GetResponse(ref response);
@@ -516,10 +516,10 @@ namespace AF1500PManager {
 				message = new byte[8];
 				byte[] response = new byte[5 + 2 * registers];
 				for (int i = 0; i < 5 + 2 * registers; i++) {
-					response[i] = (byte)0;
+					response[i] = 0;
 				}
 
-				BuildMessage(address, (byte)4, start, registers, ref message);
+				BuildMessage(address, 4, start, registers, ref message);
 				try {
 					sp.Write(message, 0, message.Length);
 					GetResponse(ref response);
@@ -572,7 +572,7 @@ namespace AF1500PManager {
 				byte[] response = new byte[5 + 2 * registers];
 
 
-				BuildMessage(address, (byte)4, start, registers, ref message);
+				BuildMessage(address, 4, start, registers, ref message);
 				try {
 					sp.Write(message, 0, message.Length);
 
@@ -632,7 +632,7 @@ namespace AF1500PManager {
 				byte[] response = new byte[5 + 2 * registers];
 
 
-				BuildMessage(address, (byte)3, start, registers, ref message);
+				BuildMessage(address, 3, start, registers, ref message);
 				try {
 					sp.Write(message, 0, message.Length);
 					GetResponse(ref response);
@@ -809,7 +809,7 @@ namespace AF1500PManager {
 			message = new byte[8];
 			byte[] response = new byte[5 + 2 * registers];
 			for (int i = 0; i < 5 + 2 * registers; i++) {
-				response[i] = (byte)0;
+				response[i] = 0;
 			}
 
 			BuildMessage(address, (byte)functioncode, start, registers, ref message);
