@@ -260,8 +260,8 @@ namespace AF1500PManager {
 		private bool CheckResponse(byte[] response) {
 			//Perform a basic CRC check:
 			byte[] CRC = new byte[2];
-			string responeStr = ByteArrayToDecimalString(response);
-			CMyError.ResponseMsg = "Modbus Response: " + responeStr;
+			string responseStr = ByteArrayToDecimalString(response);
+			CMyError.ResponseMsg = "Modbus Response: " + responseStr;
 			GetCRC(response, ref CRC);
 			if (CRC[0] == response[response.Length - 2] && CRC[1] == response[response.Length - 1])
 				return true;
@@ -968,45 +968,45 @@ namespace AF1500PManager {
 
 			byte[] startbuf = new byte[2];
 			Array.Copy(message, 2, startbuf, 0, 2);
-			string exceptioMsg = "";
+			string exceptionMsg = "";
 			// Codes 1 to 8, 10 and 11 are the standard Modbus exception codes; any other code
 			// leaves the text empty.
 			switch (_response[2]) {
 				case 1:
-					exceptioMsg = "Illegal Function.";
+					exceptionMsg = "Illegal Function.";
 					break;
 				case 2:
-					exceptioMsg = "Illegal Data Address at: 0x" + ByteArrayToString(startbuf);
+					exceptionMsg = "Illegal Data Address at: 0x" + ByteArrayToString(startbuf);
 					break;
 				case 3:
-					exceptioMsg = "Illegal Data Value.";
+					exceptionMsg = "Illegal Data Value.";
 					break;
 				case 4:
-					exceptioMsg = "Slave Device Failure. " + "Address at: " + ByteArrayToString(startbuf);
+					exceptionMsg = "Slave Device Failure. " + "Address at: " + ByteArrayToString(startbuf);
 					break;
 				case 5:
-					exceptioMsg = "Acknowledge.";
+					exceptionMsg = "Acknowledge.";
 					break;
 				case 6:
-					exceptioMsg = "Slave Device Busy.";
+					exceptionMsg = "Slave Device Busy.";
 					break;
 				case 7:
-					exceptioMsg = "Negative Acknowledge.";
+					exceptionMsg = "Negative Acknowledge.";
 					break;
 				case 8:
-					exceptioMsg = "Memory Parity Error.";
+					exceptionMsg = "Memory Parity Error.";
 					break;
 				case 10:
-					exceptioMsg = "Gateway Path Unavailable.";
+					exceptionMsg = "Gateway Path Unavailable.";
 					break;
 				case 11:
-					exceptioMsg = "Gateway Target Device Failed to Respond.";
+					exceptionMsg = "Gateway Target Device Failed to Respond.";
 					break;
 				default:
 					break;
 			}
 			string receivedData = ByteArrayToString(_response);
-			Log.Error("Exception, " + exceptioMsg + "  Received data: " + receivedData + " CMD: " + ByteArrayToString(message));
+			Log.Error("Exception, " + exceptionMsg + "  Received data: " + receivedData + " CMD: " + ByteArrayToString(message));
 		}
 		#endregion
 
