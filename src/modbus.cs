@@ -881,13 +881,10 @@ namespace AF1500PManager {
 						functionResult = false;
 					}
 				} else {
-					{
-						if (SendFc3(System.Convert.ToByte(slaveID), startingAddress, quantity, ref values)) {
-							functionResult = true;
-						} else {
-							functionResult = false;
-						}
-
+					if (SendFc3(System.Convert.ToByte(slaveID), startingAddress, quantity, ref values)) {
+						functionResult = true;
+					} else {
+						functionResult = false;
 					}
 				}
 				return functionResult;
@@ -932,13 +929,10 @@ namespace AF1500PManager {
 						functionResult = false;
 					}
 				} else {
-					{
-						if (SendFc3_short(System.Convert.ToByte(slaveID), startingAddress, quantity, ref values)) {
-							functionResult = true;
-						} else {
-							functionResult = false;
-						}
-
+					if (SendFc3_short(System.Convert.ToByte(slaveID), startingAddress, quantity, ref values)) {
+						functionResult = true;
+					} else {
+						functionResult = false;
 					}
 				}
 
