@@ -38,7 +38,7 @@ namespace AF1500PManager {
 					passwordVerify = -1;
 				// Device passwords are 16-bit, 0 to 65535. Digit strings too long for int fail
 				// TryParse above, become -1 and are rejected here.
-				if (passwordVerify < 0 || passwordVerify > 65535) {
+				if (passwordVerify < 0 || passwordVerify > ushort.MaxValue) {
 					MessageBox.Show("Password is not Correct");
 					_parentForm.bAdvanceUser = false;
 					return;
