@@ -204,7 +204,6 @@ namespace AF1500PManager {
 			//return the CRC values:
 
 			ushort CRCFull = 0xFFFF;
-			byte CRCHigh = 0xFF, CRCLow = 0xFF;
 			char CRCLSB;
 
 			// This is the Modbus RTU CRC-16: start at 0xFFFF, shift right, and XOR 0xA001 whenever
@@ -222,8 +221,8 @@ namespace AF1500PManager {
 						CRCFull = (ushort)(CRCFull ^ 0xA001);
 				}
 			}
-			CRC[1] = CRCHigh = (byte)((CRCFull >> 8) & 0xFF);
-			CRC[0] = CRCLow = (byte)(CRCFull & 0xFF);
+			CRC[1] = (byte)((CRCFull >> 8) & 0xFF);
+			CRC[0] = (byte)(CRCFull & 0xFF);
 		}
 
 		/// <summary>
